@@ -35,7 +35,7 @@ namespace SignStyler
                 "Шаблоны: слоты через '|', формат Номер=Вставка (вставка пуста = кнопки нет). "
                 + "\\n = новая строка. Пример: 1=<color=white><size=30>Ресурсы");
 
-            Harmony.CreateAndPatchAll(typeof(SignStylerPatches), PluginGUID);
+            new Harmony(PluginGUID).CreateClassProcessor(typeof(SignStylerPatches)).Patch();
 
             new Terminal.ConsoleCommand("signtest", "signtest [текст] — применить тестовый стиль к знаку под прицелом (отладка)",
                 args => { ApplyToHoveredSign(BuildTestText(args)); });
