@@ -45,4 +45,47 @@ public class LoadAndConsoleTests
         Assert.Single(Harmony.GetPatchInfo(AccessTools.Method(typeof(TextInput), "OnEnter")).Prefixes);
         Assert.Single(Harmony.GetPatchInfo(AccessTools.Method(typeof(TextInput), "OnInput")).Prefixes);
     }
+
+    [Fact]
+    public void SigntestStylesTheSignUnderTheAim()
+    {
+        string output = RunLine("signtest Big old forge");
+        Assert.Equal("<color=#FF3B30><size=40>Big old forge</size></color>", _sign.GetText());
+        Assert.Contains("HUD: [SignStyler] Применено — смотри на табличку", output);
+        RunLine("signtest");
+        Assert.Equal("<color=#FF3B30><size=40>Кузница</size></color>", _sign.GetText());
+    }
+
+    [Fact]
+    public void SignfontsLogsEachFont()
+    {
+        string output = RunLine("signfonts");
+        Assert.Contains("[SignStyler] TMP-шрифтов в памяти: 2\n[SignStyler]   font: LiberationSans SDF\n[SignStyler]   font: Serif SDF", output);
+    }
+
+    [Fact]
+    public void SigntestFindsNoSignAwayFromTheAimPastFiftyUnitsOrOffTheMask()
+    {
+        _sign.SetText("old");
+        Transform camera = GameCamera.instance.transform;
+        Collider board = _sign.gameObject.GetComponentsInChildren<Collider>(true).Single();
+        Vector3 at = board.transform.position;
+        Action[] moves =
+        {
+            () => camera.forward = new Vector3(0f, 0f, -1f),
+            () => board.transform.position = new Vector3(at.x, at.y, 51f),
+            () => board.gameObject.layer = Player.PieceLayer + 1,
+        };
+        foreach (Action move in moves)
+        {
+            move();
+            string output = RunLine("signtest X");
+            Assert.Contains("[SignStyler] signtest: знак под прицелом не найден", output);
+            Assert.Contains("HUD: [SignStyler] Наведи прицел на знак и повтори signtest", output);
+            Assert.Equal("old", _sign.GetText());
+            camera.forward = new Vector3(0f, 0f, 1f);
+            board.transform.position = at;
+            board.gameObject.layer = Player.PieceLayer;
+        }
+    }
 }
