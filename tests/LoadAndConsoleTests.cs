@@ -88,4 +88,15 @@ public class LoadAndConsoleTests
             board.gameObject.layer = Player.PieceLayer;
         }
     }
+
+    [Fact]
+    public void OnInputSavesTheStyledText()
+    {
+        TextInput dialog = TextInput.instance;
+        dialog.RequestText(_sign, "Sign", "");
+        dialog.m_panel.GetComponentsInChildren<Button>(false).First(b => b.name == "SignStylerDot3").onClick.Invoke();
+        dialog.m_inputField.text = "B";
+        dialog.OnInput();
+        Assert.Equal("<color=#4CA6FF>B</color>", _sign.GetText());
+    }
 }
