@@ -108,6 +108,8 @@ namespace SignStyler
     /// </summary>
     public static class SignStylerPatches
     {
+        static bool _composed;   // текст уже обёрнут в этом открытии окна
+
         static Sign GetQueuedSign(TextInput ti)
         {
             return AccessTools.Field(typeof(TextInput), "m_queuedSign")?.GetValue(ti) as Sign;
@@ -119,6 +121,7 @@ namespace SignStyler
         {
             try
             {
+                _composed = false;
                 // The window is shared with other prompts; a queued sign is the only sign that the
                 // panel belongs to this session.
                 bool forSign = GetQueuedSign(__instance) != null;
@@ -148,8 +151,8 @@ namespace SignStyler
 
         /// <summary>
         /// Runs before both OnEnter and OnInput, so the text may already be wrapped on the second
-        /// call. ComposeStyled does not check for existing tags, so with a colour or size selected
-        /// each call adds another layer of tags around the text.
+        /// call. ComposeStyled does not check for existing tags, so the text is wrapped only once
+        /// per opening of the window.
         /// </summary>
         static void Compose(TextInput ti)
         {
@@ -157,7 +160,7 @@ namespace SignStyler
             {
                 // Only text bound for a sign is styled; other uses of the same input window pass
                 // through unchanged.
-                if (GetQueuedSign(ti) == null) return;
+                if (GetQueuedSign(ti) == null || _composed) return;
                 var field = ti.m_inputField;
                 if (field == null) return;
                 // The write happens only when the result differs, so with no colour and no size
@@ -166,6 +169,7 @@ namespace SignStyler
                 if (styled != field.text)
                 {
                     field.text = styled;
+                    _composed = true;
                     ZLog.Log("[SignStyler] OK: пишу в знак: " + styled);
                 }
             }

@@ -125,8 +125,9 @@ public class TextInput : MonoBehaviour
         m_panel.SetActive(true);
     }
 
+    // Enter hands on to OnInput, as the field's own submit does, so both run on one confirm.
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public void OnEnter() { Submit(); }
+    public void OnEnter() { OnInput(); }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void OnInput() { Submit(); }
