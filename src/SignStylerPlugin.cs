@@ -302,7 +302,7 @@ namespace SignStyler
                 // Dots are 0-based and the colour index is 1-based, so the chosen dot is the one
                 // where i+1 equals the index. It is enlarged 1.25x.
                 float s = ((i + 1) == _colorIdx) ? 1.25f : 1f;
-                ((RectTransform)_dots[i].GetComponent<RectTransform>()).localScale = new Vector3(s, s, 1f);
+                _dots[i].GetComponent<RectTransform>().localScale = new Vector3(s, s, 1f);
             }
         }
 
@@ -537,7 +537,7 @@ namespace SignStyler
             rt.anchorMax = new Vector2(0f, 1f);
             rt.pivot = new Vector2(0f, 1f);
             rt.sizeDelta = size;
-            rt.anchoredPosition = new Vector2(pos.x, pos.y);
+            rt.anchoredPosition = pos;
             var img = btnGo.GetComponent<UnityEngine.UI.Image>();
             // The background is searched again for every button using the same rule as Build. If
             // nothing is found, the button keeps the plain default image.
