@@ -59,9 +59,9 @@ namespace SignStyler
         {
             Player player = Player.m_localPlayer;
             if (!player || !GameCamera.instance) return null;
-            // -5 is every layer except layer 2, which is used if the player's own mask cannot be
+            // Every layer except Ignore Raycast (layer 2) is used if the player's own mask cannot be
             // read by reflection.
-            int mask = -5;
+            int mask = Physics.DefaultRaycastLayers;
             object m = AccessTools.Field(typeof(Player), "m_removeRayMask")?.GetValue(player);
             if (m is LayerMask) mask = (LayerMask)m;
             // Only signs within 50 units along the camera's aim are found. The parent lookup also
@@ -327,9 +327,9 @@ namespace SignStyler
             {
                 float d = Mathf.Sqrt((x - c) * (x - c) + (y - c) * (y - c));
                 Color col;
-                if (d > radius + 1f) col = new Color(0, 0, 0, 0);
+                if (d > radius + 1f) col = Color.clear;
                 else if (d > radius - 2f) col = new Color(0.16f, 0.13f, 0.10f, 1f);  // тёмная обводка
-                else col = new Color(1, 1, 1, 1);
+                else col = Color.white;
                 tex.SetPixel(x, y, col);
             }
             tex.Apply();

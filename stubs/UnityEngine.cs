@@ -214,6 +214,7 @@ namespace UnityEngine
         public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
 
         public static Color white { get { return new Color(1f, 1f, 1f, 1f); } }
+        public static Color clear { get { return new Color(0f, 0f, 0f, 0f); } }
     }
 
     public static class ColorUtility
@@ -262,6 +263,9 @@ namespace UnityEngine
 
     public static class Physics
     {
+        // Every layer but Ignore Raycast (layer 2).
+        public const int DefaultRaycastLayers = ~(1 << 2);
+
         // The nearest active collider on a layer in the mask that the ray meets within maxDistance.
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask)
         {
