@@ -463,14 +463,14 @@ namespace SignStyler
                     // every button after the first that does not fit.
                     float bw = Mathf.Max(40f, 24f + label.Length * 12f);
                     if (sx + bw > W - 12f) { ZLog.LogWarning("[SignStyler] шаблон '" + label + "' не влез в панель"); break; }
-                    MakeStampButton(ti, go.transform, new Vector2(sx, -146f), new Vector2(bw, 30f), label, () =>
+                    MakeButton(ti, go.transform, new Vector2(sx, -146f), new Vector2(bw, 30f), label, () =>
                     {
-                        var fieldA = TextInput.instance;
-                        if (fieldA != null && fieldA.m_inputField != null)
+                        var dialog = TextInput.instance;
+                        if (dialog != null && dialog.m_inputField != null)
                         {
                             // Choosing a template replaces the whole field rather than inserting
                             // at the cursor.
-                            fieldA.m_inputField.text = snippet;
+                            dialog.m_inputField.text = snippet;
                             RefreshPreview();
                         }
                     });
@@ -524,11 +524,11 @@ namespace SignStyler
 
         static void MakeArrowButton(TextInput ti, Transform parent, Vector2 pos, string text, UnityEngine.Events.UnityAction onClick)
         {
-            MakeStampButton(ti, parent, pos, new Vector2(40f, 30f), text, onClick);
+            MakeButton(ti, parent, pos, new Vector2(40f, 30f), text, onClick);
         }
 
         // Кнопка (‹ ›, шаблоны): фон позаимствован у панели диалога.
-        static void MakeStampButton(TextInput ti, Transform parent, Vector2 pos, Vector2 size, string text, UnityEngine.Events.UnityAction onClick)
+        static void MakeButton(TextInput ti, Transform parent, Vector2 pos, Vector2 size, string text, UnityEngine.Events.UnityAction onClick)
         {
             var btnGo = new GameObject("SignStylerBtn", typeof(RectTransform), typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.Button));
             btnGo.transform.SetParent(parent, false);
