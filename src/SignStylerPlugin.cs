@@ -151,8 +151,8 @@ namespace SignStyler
 
         /// <summary>
         /// Runs before both OnEnter and OnInput, so the text may already be wrapped on the second
-        /// call. ComposeStyled does not check for existing tags, so the text is wrapped only once
-        /// per opening of the window.
+        /// call. ComposeStyled does not check for existing tags, so _composed keeps the text to one
+        /// wrapping per opening of the window.
         /// </summary>
         static void Compose(TextInput ti)
         {
